@@ -2,7 +2,6 @@ using System;
 using System.ServiceProcess;
 
 using Drarador;
-using Drarador.Management;
 
 namespace Drarador.ApplicationCenter
 {
@@ -79,8 +78,17 @@ namespace Drarador.ApplicationCenter
             ArgumentValidation.CheckForNullReference(serviceName, "serviceName");
 
             // The list of installed services is matched case-insensitively, because Windows
-            // service names ignore case.
-            ServiceController[] services = ServiceController.GetServices();
+            // service names ignore case. When the list cannot be read, the answer is false, as in
+            // ServiceIsRunning.
+            ServiceController[] services;
+            try
+            {
+                services = ServiceController.GetServices();
+            }
+            catch
+            {
+                return false;
+            }
             foreach (ServiceController service in services)
             {
                 if (string.Equals(service.ServiceName, serviceName,
