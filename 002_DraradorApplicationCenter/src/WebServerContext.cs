@@ -127,7 +127,7 @@ namespace Drarador.ApplicationCenter
             }
             try
             {
-                this.host.Unload();
+                AppDomain.Unload(this.host.GetDomain());
             }
             catch (Exception exception)
             {
@@ -167,9 +167,12 @@ namespace Drarador.ApplicationCenter
             return request.WaitForResponse();
         }
 
-        public void Unload()
+        /// <summary>
+        /// 宿主所在的应用程序域，停止服务时由调用方同步卸载。
+        /// </summary>
+        public AppDomain GetDomain()
         {
-            HttpRuntime.UnloadAppDomain();
+            return AppDomain.CurrentDomain;
         }
     }
 
@@ -319,7 +322,7 @@ namespace Drarador.ApplicationCenter
         {
             using (FileStream file = File.OpenRead(filename))
             {
-                this.SendResponseFromFile(file.SafeFileHandle.DangerousGetHandle(), offset, length);
+                this.CopyFrom(file, offset, length);
             }
         }
 
@@ -327,11 +330,16 @@ namespace Drarador.ApplicationCenter
         {
             using (FileStream file = new FileStream(new Microsoft.Win32.SafeHandles.SafeFileHandle(handle, false), FileAccess.Read))
             {
-                file.Seek(offset, SeekOrigin.Begin);
-                byte[] buffer = new byte[length];
-                int read = file.Read(buffer, 0, buffer.Length);
-                this.output.Write(buffer, 0, read);
+                this.CopyFrom(file, offset, length);
             }
+        }
+
+        private void CopyFrom(FileStream file, long offset, long length)
+        {
+            file.Seek(offset, SeekOrigin.Begin);
+            byte[] buffer = new byte[length];
+            int read = file.Read(buffer, 0, buffer.Length);
+            this.output.Write(buffer, 0, read);
         }
 
         public override void FlushResponse(bool finalFlush)

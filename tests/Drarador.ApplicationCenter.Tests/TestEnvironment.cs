@@ -24,6 +24,28 @@ namespace Drarador.ApplicationCenter.Tests
             File.Delete(Path.Combine(directory, "Applications.config"));
         }
 
+        /// <summary>
+        /// The runtime-libraries zip the build writes into bin/ at the root.
+        /// </summary>
+        public static string RuntimeLibrariesZip
+        {
+            get
+            {
+                return Path.GetFullPath(Path.Combine(Platform.GetCurrentAssemblyDirectory(),
+                    "..", "..", "..", "..", "..", "bin", "runtime-libraries", "release", "runtime-libraries.zip"));
+            }
+        }
+
+        /// <summary>
+        /// A new root folder whose web folder holds the extracted runtime-libraries zip.
+        /// </summary>
+        public static ApplicationInformation NewInstalledApplication()
+        {
+            ApplicationInformation information = NewApplication(NewDirectory());
+            new ICSharpCode.SharpZipLib.Zip.FastZip().ExtractZip(RuntimeLibrariesZip, information.Web.PhysicalPath, null);
+            return information;
+        }
+
         public static string NewDirectory()
         {
             string directory = Path.Combine(Path.GetTempPath(), "dac-tests", Guid.NewGuid().ToString("N"));

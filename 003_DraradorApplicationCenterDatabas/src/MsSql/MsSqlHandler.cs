@@ -509,19 +509,20 @@ namespace Drarador.ApplicationCenter.Database.MsSql
 		/// <returns>目录所在磁盘信息</returns>
 		private static DriveInfo GetDriveInfo(string path)
 		{
-            // Only drive-letter roots pass: for C:\Backup the root C:\ gives the letter C. UNC
-            // roots and relative paths have no colon and throw.
+            // Only roots holding the volume separator pass, taken up to and including it: for
+            // C:\Backup the root C:\ gives C:, and on Unix /backup gives /. UNC roots and
+            // relative paths have none and throw.
             string drivePath = Path.GetPathRoot(path);
             if (drivePath == null)
             {
                 throw new ArgumentException(string.Format("Invalid Path: {0}", path), "path");
             }
-            int index = drivePath.IndexOf(":", StringComparison.InvariantCultureIgnoreCase);
+            int index = drivePath.IndexOf(Path.VolumeSeparatorChar);
             if (index <= -1)
             {
                 throw new ArgumentException(string.Format("Invalid Path: {0}", path), "path");
             }
-            return new DriveInfo(drivePath.Substring(0, index));
+            return new DriveInfo(drivePath.Substring(0, index + 1));
 		}
 
 		/// <summary>
