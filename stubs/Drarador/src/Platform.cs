@@ -29,16 +29,12 @@ namespace Drarador
         }
 
         /// <summary>
-        /// 获取当前程序所在的文件夹（不带结尾分隔符）。
+        /// 获取当前程序（平台程序集所在）的文件夹。取程序集的原始位置，所以宿主程序
+        /// （例如 mono-service）的工作目录与影像复制都不影响结果。
         /// </summary>
         public static string GetCurrentAssemblyDirectory()
         {
-            string directory = AppDomain.CurrentDomain.BaseDirectory;
-            if (directory.Length > 1)
-            {
-                directory = directory.TrimEnd(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar);
-            }
-            return directory;
+            return System.IO.Path.GetDirectoryName(new Uri(typeof(Platform).Assembly.CodeBase).LocalPath);
         }
     }
 
