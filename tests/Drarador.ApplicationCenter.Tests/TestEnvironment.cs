@@ -25,15 +25,28 @@ namespace Drarador.ApplicationCenter.Tests
         }
 
         /// <summary>
+        /// bin/ at the root, where the build puts the program and the stand-ins.
+        /// </summary>
+        public static string RepositoryBin
+        {
+            get { return Path.GetFullPath(Path.Combine(Platform.GetCurrentAssemblyDirectory(), "..", "..", "..", "..", "..", "bin")); }
+        }
+
+        /// <summary>
         /// The runtime-libraries zip the build writes into bin/ at the root.
         /// </summary>
         public static string RuntimeLibrariesZip
         {
-            get
-            {
-                return Path.GetFullPath(Path.Combine(Platform.GetCurrentAssemblyDirectory(),
-                    "..", "..", "..", "..", "..", "bin", "runtime-libraries", "release", "runtime-libraries.zip"));
-            }
+            get { return Path.Combine(RepositoryBin, "runtime-libraries", "release", "runtime-libraries.zip"); }
+        }
+
+        public static int FreePort()
+        {
+            System.Net.Sockets.TcpListener listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         /// <summary>
