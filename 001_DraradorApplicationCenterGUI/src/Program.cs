@@ -150,10 +150,12 @@ namespace Drarador.ApplicationCenter.GUI
         /// </summary>
         private static void EnsureServiceStarted()
         {
-            ServiceController service = new ServiceController();
-            service.ServiceName = ApplicationCenterProperties.Current.GetServiceName();
+            // The names are kept in locals and the controllers built inside the try blocks, so a
+            // controller that cannot be used is logged with its name instead of stopping startup.
+            string serviceName = ApplicationCenterProperties.Current.GetServiceName();
             try
             {
+                ServiceController service = new ServiceController(serviceName);
                 // Start is not awaited, so the service may still be starting when the context is
                 // created.
                 if (service.Status != ServiceControllerStatus.Running)
@@ -163,15 +165,15 @@ namespace Drarador.ApplicationCenter.GUI
             }
             catch (Exception ex)
             {
-                logger.Error(string.Format("尝试启动后台服务{0}时发生错误。", service.ServiceName), ex);
+                logger.Error(string.Format("尝试启动后台服务{0}时发生错误。", serviceName), ex);
             }
 
             if (ApplicationEnvironment.IsMsdeInstalled)
             {
-                ServiceController msdeService = new ServiceController();
-                msdeService.ServiceName = ApplicationCenterProperties.Current.GetMsdeServiceName();
+                string msdeServiceName = ApplicationCenterProperties.Current.GetMsdeServiceName();
                 try
                 {
+                    ServiceController msdeService = new ServiceController(msdeServiceName);
                     if (msdeService.Status != ServiceControllerStatus.Running)
                     {
                         msdeService.Start();
@@ -179,7 +181,7 @@ namespace Drarador.ApplicationCenter.GUI
                 }
                 catch (Exception ex)
                 {
-                    logger.Error(string.Format("尝试启动内置数据库引擎服务{0}时发生错误。", msdeService.ServiceName), ex);
+                    logger.Error(string.Format("尝试启动内置数据库引擎服务{0}时发生错误。", msdeServiceName), ex);
                 }
             }
         }

@@ -1,6 +1,5 @@
 using System.IO;
 using Drarador;
-using Drarador.Library;
 using Drarador.ApplicationCenter.IIS;
 using Drarador.ApplicationCenter.Database.MsSql;
 

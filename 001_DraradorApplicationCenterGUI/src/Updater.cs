@@ -5,8 +5,6 @@ using System.Threading;
 using ICSharpCode.SharpZipLib.Zip;
 using Drarador.ApplicationCenter.Distribution;
 using Drarador;
-using Drarador.IO;
-using Drarador.Library;
 
 namespace Drarador.ApplicationCenter.GUI
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using Drarador.Data;
-using Drarador.IO;
 using Drarador;
 
 namespace Drarador.ApplicationCenter.GUI

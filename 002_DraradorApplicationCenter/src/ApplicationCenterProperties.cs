@@ -84,6 +84,14 @@ namespace Drarador.ApplicationCenter
         }
 
         /// <summary>
+        /// 后台服务的远程处理地址（以 / 结尾），例如 tcp://127.0.0.1:18125/ 。
+        /// </summary>
+        public string ServiceUrl
+        {
+            get { return this.Read("ServiceUrl", null); }
+        }
+
+        /// <summary>
         /// 后台服务名称：发行商标识加上服务名称后缀。
         /// </summary>
         public string GetServiceName()
