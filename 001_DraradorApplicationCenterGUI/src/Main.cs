@@ -195,7 +195,7 @@ namespace Drarador.ApplicationCenter.GUI
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
             this.AutoScaleMode = AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(880, 520);
+            this.ClientSize = new System.Drawing.Size(900, 600);
             this.Controls.Add(this.tabControl);
             this.Controls.Add(this.applicationList);
             this.Controls.Add(this.buttonPanel);

@@ -81,11 +81,12 @@ namespace Drarador.ApplicationCenter
                 return;
             }
 
-            // The context is removed before disposal. The port stays registered, so CheckPort
-            // keeps treating it as taken until Unregister is called.
+            // The context is removed before disposal, and its port is unregistered after it, so a
+            // later start can take the port again.
             this.contexts.Remove(applicationId);
 
             context.Dispose();
+            this.Unregister(context.Port);
         }
 
         internal bool IsRunning(Guid applicationId)

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Drarador.ApplicationCenter.Tests
 {
-    [Collection("SQL Server")]
+    [Collection("Stand-ins")]
     public class DatabaseTests
     {
         private readonly SqlServerFixture sql;

@@ -46,8 +46,62 @@ namespace Drarador.ApplicationCenter.Tests
         }
     }
 
-    [CollectionDefinition("SQL Server")]
-    public class SqlServerCollection : ICollectionFixture<SqlServerFixture>
+    /// <summary>
+    /// Runs the background service under mono-service from a copy of bin/, as the README starts it, and
+    /// makes the GUI's context, connected to it, the running one.
+    /// </summary>
+    public sealed class ServiceFixture : IDisposable
+    {
+        private readonly Process process;
+
+        public ServiceFixture()
+        {
+            this.Directory = TestEnvironment.NewDirectory();
+            foreach (string file in System.IO.Directory.GetFiles(TestEnvironment.RepositoryBin, "*", SearchOption.AllDirectories))
+            {
+                string copy = Path.Combine(this.Directory, file.Substring(TestEnvironment.RepositoryBin.Length + 1));
+                System.IO.Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+            ProcessStartInfo startInfo = new ProcessStartInfo("mono-service", string.Format("--no-daemon -l:\"{0}\" \"{1}\"",
+                Path.Combine(this.Directory, "service.lock"), Path.Combine(this.Directory, "Drarador.ApplicationCenter.Service.exe")));
+            startInfo.UseShellExecute = false;
+            startInfo.RedirectStandardError = true;
+            startInfo.EnvironmentVariables["MONO_PATH"] = this.Directory;
+            this.process = Process.Start(startInfo);
+            this.process.ErrorDataReceived += delegate { };
+            this.process.BeginErrorReadLine();
+            for (int i = 0; i < 300 && this.Context == null; i++)
+            {
+                try
+                {
+                    new System.Net.Sockets.TcpClient("127.0.0.1", 18125).Close();
+                    this.Context = Platform.Current.Plugin.GetSingleton<GUI.ApplicationCenterContext>(
+                        new ReturnAction<GUI.ApplicationCenterContext>(GUI.ApplicationCenterContext.Create));
+                }
+                catch (System.Net.Sockets.SocketException)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
+            }
+            Assert.NotNull(this.Context);
+        }
+
+        public string Directory { get; private set; }
+
+        public GUI.ApplicationCenterContext Context { get; private set; }
+
+        public void Dispose()
+        {
+            Process.Start("kill", this.process.Id.ToString()).WaitForExit();
+            this.process.WaitForExit(10000);
+            Platform.Current.Plugin.ReleaseSingleton<GUI.ApplicationCenterContext>();
+            this.Context.Dispose();
+        }
+    }
+
+    [CollectionDefinition("Stand-ins")]
+    public class StandInsCollection : ICollectionFixture<SqlServerFixture>, ICollectionFixture<ServiceFixture>
     {
     }
 }

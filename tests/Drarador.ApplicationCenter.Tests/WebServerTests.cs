@@ -43,6 +43,8 @@ namespace Drarador.ApplicationCenter.Tests
             service.StopWebServer(information.Id);
             Assert.False(service.IsWebServerRunning(information.Id));
             Assert.Throws<WebException>(() => Get(string.Format("http://127.0.0.1:{0}/Default.aspx", port)));
+            Assert.Equal(port, service.EnsureWebServer(information.Id));
+            Assert.Contains("Drarador application running", Get(string.Format("http://127.0.0.1:{0}/Default.aspx", port)));
             Assert.Equal(0, service.EnsureWebServer(Guid.NewGuid()));
         }
 
