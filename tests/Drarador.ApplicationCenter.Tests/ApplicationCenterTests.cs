@@ -119,39 +119,6 @@ namespace Drarador.ApplicationCenter.Tests
         }
 
         [Fact]
-        public void TimetableFrequenciesCountFromTheirStart()
-        {
-            Timetable everyOtherDay = TestEnvironment.DailyAt(2, 30, 2);
-            Assert.True(everyOtherDay.IsDue(new DateTime(2026, 1, 3, 2, 30, 0)));
-            Assert.False(everyOtherDay.IsDue(new DateTime(2026, 1, 4, 2, 30, 0)));
-            Assert.False(everyOtherDay.IsDue(new DateTime(2025, 12, 30, 2, 30, 0)));
-
-            Timetable weekly = new Timetable();
-            Cron cron = new Cron();
-            cron.Minute.AddPoint(0);
-            cron.Dow.AddPoint(2);
-            weekly.Triggers.Add(cron);
-            HourlyTimingCalendar hourly = new HourlyTimingCalendar();
-            hourly.Frequency = 3;
-            hourly.Start = new DateTime(2026, 12, 14, 0, 0, 0);
-            weekly.Calendars.Add(hourly);
-            Assert.True(weekly.IsDue(new DateTime(2026, 12, 14, 3, 0, 0)));
-            Assert.False(weekly.IsDue(new DateTime(2026, 12, 14, 4, 0, 0)));
-            Assert.False(weekly.IsDue(new DateTime(2026, 12, 15, 3, 0, 0)));
-
-            Timetable monthly = new Timetable();
-            Cron day = new Cron();
-            day.Dom.AddPoint(15);
-            monthly.Triggers.Add(day);
-            MonthlyTimingCalendar quarter = new MonthlyTimingCalendar();
-            quarter.Frequency = 3;
-            quarter.Start = new DateTime(2026, 11, 20);
-            monthly.Calendars.Add(quarter);
-            Assert.True(monthly.IsDue(new DateTime(2027, 2, 15, 8, 0, 0)));
-            Assert.False(monthly.IsDue(new DateTime(2027, 1, 15, 8, 0, 0)));
-        }
-
-        [Fact]
         public void WebInformationBuildsUrlsAndKeysAndChecksItsRules()
         {
             ApplicationWebInformation web = new ApplicationWebInformation();

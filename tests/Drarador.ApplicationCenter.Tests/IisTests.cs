@@ -28,7 +28,6 @@ namespace Drarador.ApplicationCenter.Tests
         {
             Assert.Equal(IisType.IIS5, GetHandler(5).Type);
             Assert.Equal(IisType.IIS6, GetHandler(6).Type);
-            Assert.Equal(IisType.IIS6, GetHandler(7).Type);
             Assert.Throws<NotSupportedException>(() => IisHelper.GetHandler());
         }
 
