@@ -212,6 +212,13 @@ namespace Drarador.ApplicationCenter.GUI
                 return;
             }
 
+            // 已经打开的主窗口列出新安装的应用。
+            Form main;
+            if (this.dialogs.TryGetValue(typeof(Main), out main) && !main.IsDisposed)
+            {
+                ((Main)main).RefreshList();
+            }
+
             try
             {
                 service.EnsureWebServer(information.Id);

@@ -154,6 +154,8 @@ namespace Drarador.ApplicationCenter.GUI
             // ApplicationSetupDialog
             // 
             this.AcceptButton = this.okButton;
+            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
+            this.AutoScaleMode = AutoScaleMode.Font;
             this.CancelButton = this.cancelButton;
             this.ClientSize = new System.Drawing.Size(480, 320);
             this.Controls.Add(this.layoutPanel);

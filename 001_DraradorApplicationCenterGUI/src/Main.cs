@@ -35,7 +35,7 @@ namespace Drarador.ApplicationCenter.GUI
         /// <summary>
         /// 从后台服务重新读取应用列表。
         /// </summary>
-        private void RefreshList()
+        internal void RefreshList()
         {
             List<ApplicationInformation> applications = ApplicationCenterContext.Service<ApplicationInformationService>().List();
             this.applicationList.DataSource = applications;

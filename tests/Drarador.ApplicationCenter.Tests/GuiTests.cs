@@ -179,6 +179,17 @@ namespace Drarador.ApplicationCenter.Tests
             InformationService.StopWebServer(information.Id);
         }
 
+        private System.Drawing.Size okButtonSize;
+
+        /// <summary>
+        /// Opens the main window as the tray menu does and gives back its application list.
+        /// </summary>
+        private ListBox OpenMain()
+        {
+            this.service.Context.ShowDialog<Main>(null);
+            return (ListBox)Application.OpenForms["Main"].Controls.Find("applicationList", true)[0];
+        }
+
         /// <summary>
         /// Runs ProcessCreation while a timer fills the setup dialog with the given values, presses OK once,
         /// then Cancel, and closes every message box; returns the message boxes' captions.
@@ -201,6 +212,7 @@ namespace Drarador.ApplicationCenter.Tests
                                 form.Controls.Find(value.Key, true)[0].Text = value.Value;
                             }
                             Button button = (Button)form.Controls.Find(confirmed ? "cancelButton" : "okButton", true)[0];
+                            this.okButtonSize = button.Size;
                             confirmed = true;
                             form.BeginInvoke(new MethodInvoker(button.PerformClick));
                         }
@@ -227,6 +239,7 @@ namespace Drarador.ApplicationCenter.Tests
             File.WriteAllText(licence, "licence");
             string root = Path.Combine(folder, "apps", "shop");
             string database = "shop" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            ListBox list = this.OpenMain();
 
             List<string> captions = this.ProcessCreation(new ApplicationSetupInformation(package, licence), new Dictionary<string, string>
             {
@@ -235,6 +248,9 @@ namespace Drarador.ApplicationCenter.Tests
 
             Assert.Equal(new[] { "安装成功" }, captions);
             ApplicationInformation stored = InformationService.GetByRootDirectory(root);
+            Assert.Contains(stored.Id, list.Items.Cast<ApplicationInformation>().Select(a => a.Id));
+            Assert.Equal(list.FindForm().Controls.Find("saveButton", true)[0].Size, this.okButtonSize);
+            list.FindForm().Close();
             Assert.Equal("shop", stored.Web.SiteComment);
             Assert.Equal(new Version(2, 5, 0, 0), stored.PlatformVersion);
             Assert.True(stored.Web.WebServerPort > 0);
@@ -252,12 +268,16 @@ namespace Drarador.ApplicationCenter.Tests
         {
             string folder = TestEnvironment.NewDirectory();
             string root = Path.Combine(folder, "apps", "blog");
+            ListBox list = this.OpenMain();
+            object shown = list.DataSource;
             List<string> captions = this.ProcessCreation(new ApplicationSetupInformation(Path.Combine(folder, "blog.isp"), null),
                 new Dictionary<string, string> { { "rootDirectoryEdit", root }, { "siteCommentEdit", string.Empty } });
 
             Assert.Equal(new[] { "安装应用" }, captions);
             Assert.False(Directory.Exists(root));
             Assert.Null(InformationService.GetByRootDirectory(root));
+            Assert.Same(shown, list.DataSource);
+            list.FindForm().Close();
         }
     }
 }
