@@ -119,7 +119,6 @@ namespace Drarador.ApplicationCenter.GUI
 					}
 				}
 
-				this.backupTargetPathEdit.Text = info.GetTargetDirectory(ApplicationCenterContext.GlobalSettings);
 				if (string.IsNullOrEmpty(info.SpecialDirectory))
 				{
 					this.specialDirectoryCheckBox.Checked = false;
@@ -131,6 +130,8 @@ namespace Drarador.ApplicationCenter.GUI
 					this.speicalDirectoryPanel.Enabled = true;
 				}
 				this.speicalDirectoryEdit.Text = info.SpecialDirectory;
+				// Written after the special directory box, whose handler also sets the target path.
+				this.backupTargetPathEdit.Text = info.GetTargetDirectory(ApplicationCenterContext.GlobalSettings);
 				this.shrinkCheckBox.Checked = info.Shrink;
 				this.preCmdEdit.Text = info.PreCmd;
 			}

@@ -157,6 +157,11 @@ namespace Drarador.ApplicationCenter.GUI
         private void RefreshWeekly(Cron cron)
         {
             if (cron == null) return;
+            // Days shown for an earlier timetable are cleared first.
+            foreach (CheckBox checkBox in this.flowLayoutPanel1.Controls.OfType<CheckBox>())
+            {
+                checkBox.Checked = false;
+            }
             if (cron.Dow.IsUnspecified)
             {
                 this.SetAllWeeklyChecked();
@@ -225,7 +230,7 @@ namespace Drarador.ApplicationCenter.GUI
             {
                 this.momentMultipleRadioButton.Checked = true;
                 this.momentMultiplePanel.Enabled = true;
-                this.momentOncePanel.Enabled = true;
+                this.momentOncePanel.Enabled = false;
                 if (cron.Minute.IsPoint) this.momentMultipleMinuteEdit.Value = cron.Minute.First.Start;
                 HourlyTimingCalendar hourly;
                 if(tt.Calendars.TryGet(out hourly))
@@ -358,7 +363,7 @@ namespace Drarador.ApplicationCenter.GUI
                 tt.Calendars.Add(calendar);
                 cron.Minute.AddPoint(Convert.ToInt32(momentMultipleMinuteEdit.Value));
                 start =  DateTimeUtility.Now.Date
-                    .AddHours(DateTimeUtility.Now.Date.Hour)
+                    .AddHours(DateTimeUtility.Now.Hour)
                     .AddMinutes(Convert.ToInt32(momentMultipleMinuteEdit.Value));
             }
 

@@ -78,12 +78,18 @@ namespace Drarador.ApplicationCenter.GUI
                     }
                 }
                 // The pause comes after the per-file pass and before the recursive delete. If a
-                // file is still locked, Directory.Delete throws and the folders and database below
-                // are not removed.
+                // file is still locked, the web folder stays, and the folders and database below
+                // are still removed.
                 System.Threading.Thread.Sleep(2000);
                 // The recursive delete also covers subfolders, whose files the loop above did not
                 // touch.
-                Directory.Delete(directory, true);
+                try
+                {
+                    Directory.Delete(directory, true);
+                }
+                catch
+                {
+                }
             }
             directory = Path.Combine(applicationInformation.RootDirectory, "plugins");
             if (Directory.Exists(directory))

@@ -41,16 +41,17 @@ namespace Drarador.ApplicationCenter.GUI
             // ContentLength must be set before GetRequestStream. Here it equals the whole file
             // read into memory.
             request.ContentLength = filedata.Length;
-            Stream sendStream = request.GetRequestStream();
-            sendStream.Write(filedata, 0, filedata.Length);
-            sendStream.Close();
-            WebResponse response = request.GetResponse();
-            StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
-            // The reply body is drained but not used. A failure status surfaces as an exception
-            // from GetResponse.
-            reader.ReadToEnd();
-            reader.Close();
-            response.Close();
+            using (Stream sendStream = request.GetRequestStream())
+            {
+                sendStream.Write(filedata, 0, filedata.Length);
+            }
+            using (WebResponse response = request.GetResponse())
+            using (StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
+            {
+                // The reply body is drained but not used. A failure status surfaces as an exception
+                // from GetResponse.
+                reader.ReadToEnd();
+            }
         }
     }
 }

@@ -65,6 +65,13 @@ namespace Drarador.ApplicationCenter.Tests
             Assert.Equal(15, monthly.Triggers.Single().Dom.First.Start);
 
             Timetable hourly = RoundTrip(Build(null, 15, new DailyTimingCalendar(), 1, new int[0], null, 3));
+            using (BackupTimetableEdit edit = new BackupTimetableEdit())
+            {
+                edit.Timetable = Build(23, 5, new WeeklyTimingCalendar(), 2, new[] { 2, 6 }, null, 0);
+                edit.Timetable = Build(23, 5, new WeeklyTimingCalendar(), 2, new[] { 4 }, null, 0);
+                Assert.Equal(new[] { 4 }, edit.Collect().Triggers.Single().Dow.Select(f => f.Start).ToArray());
+            }
+
             HourlyTimingCalendar hourlyCalendar;
             Assert.True(hourly.Calendars.TryGet(out hourlyCalendar));
             Assert.Equal(3, hourlyCalendar.Frequency);
@@ -161,6 +168,42 @@ namespace Drarador.ApplicationCenter.Tests
                 {
                     Assert.Equal(!deleteAll, handler.Exist(information.Database.Database));
                 }
+            }
+
+            // A web folder file that cannot be deleted keeps the web folder; the rest still goes.
+            ApplicationInformation locking = TestEnvironment.NewApplication(TestEnvironment.NewDirectory());
+            locking.Database = this.sql.NewDatabase(true);
+            using (MsSqlHandler handler = new MsSqlHandler(new GlobalSettings(), locking.Database))
+            {
+                handler.Install();
+            }
+            Directory.CreateDirectory(Path.Combine(locking.RootDirectory, "logs"));
+            string locked = Path.Combine(locking.RootDirectory, "web", "bin", "locked.dll");
+            Directory.CreateDirectory(Path.GetDirectoryName(locked));
+            File.WriteAllText(locked, "in use");
+            Chattr("+i", locked);
+            try
+            {
+                new Uninstaller(locking).Uninstall(true, true);
+            }
+            finally
+            {
+                Chattr("-i", locked);
+            }
+
+            Assert.Equal(new[] { "web" }, Directory.GetDirectories(locking.RootDirectory).Select(Path.GetFileName).ToArray());
+            using (MsSqlHandler handler = new MsSqlHandler(new GlobalSettings(), locking.Database))
+            {
+                Assert.False(handler.Exist(locking.Database.Database));
+            }
+        }
+
+        private static void Chattr(string flag, string file)
+        {
+            using (System.Diagnostics.Process process = System.Diagnostics.Process.Start("chattr", flag + " \"" + file + "\""))
+            {
+                process.WaitForExit();
+                Assert.Equal(0, process.ExitCode);
             }
         }
 
