@@ -96,6 +96,12 @@ namespace Drarador.ApplicationCenter
 
             RegistryKey extensionKey = Registry.ClassesRoot.CreateSubKey(ApplicationCenterProperties.Current.PublishingExtension);
             extensionKey.SetValue(string.Empty, fileId);
+            commandKey.Close();
+            openKey.Close();
+            shellKey.Close();
+            iconKey.Close();
+            key.Close();
+            extensionKey.Close();
         }
 
         /// <summary>

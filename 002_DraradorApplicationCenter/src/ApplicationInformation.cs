@@ -128,8 +128,9 @@ namespace Drarador.ApplicationCenter
             {
                 if (string.IsNullOrEmpty(RootDirectory))
                     return Id.ToString();
-                // Backslashes become "#" so the whole root path forms one folder name.
-                return RootDirectory.Replace("\\", "#");
+                // The drive colon is dropped and separators become "#", so the whole root path forms
+                // one folder name under the backup root.
+                return RootDirectory.Replace(":", string.Empty).Replace("\\", "#").Replace("/", "#");
             }
             return Web.GetKey();
         }

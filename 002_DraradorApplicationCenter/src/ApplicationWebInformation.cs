@@ -268,8 +268,11 @@ namespace Drarador.ApplicationCenter
                     // to the outer log. With a response, its body text becomes the logged message.
                     if (ex.Response == null)
                         throw;
-                    StreamReader reader = new StreamReader(ex.Response.GetResponseStream(), Encoding.UTF8);
-                    throw new DraradorException(reader.ReadToEnd(), ex);
+                    using (WebResponse response = ex.Response)
+                    using (StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
+                    {
+                        throw new DraradorException(reader.ReadToEnd(), ex);
+                    }
                 }
                 sw.Stop();
             }

@@ -118,6 +118,10 @@ namespace Drarador.ApplicationCenter
             {
                 return false;
             }
+            finally
+            {
+                service.Dispose();
+            }
         }
     }
 }

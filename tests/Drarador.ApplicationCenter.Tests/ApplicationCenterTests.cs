@@ -80,7 +80,9 @@ namespace Drarador.ApplicationCenter.Tests
 
             information.Web = null;
             information.RootDirectory = @"C:\apps\crm";
-            Assert.Equal(Path.Combine("/backups", "C:#apps#crm"), information.Backup.GetTargetDirectory(settings));
+            Assert.Equal(Path.Combine("/backups", "C#apps#crm"), information.Backup.GetTargetDirectory(settings));
+            information.RootDirectory = "/srv/crm";
+            Assert.Equal(Path.Combine("/backups", "#srv#crm"), information.Backup.GetTargetDirectory(settings));
 
             information.Backup.SpecialDirectory = "/special";
             Assert.Equal("/special", information.Backup.GetTargetDirectory(settings));
