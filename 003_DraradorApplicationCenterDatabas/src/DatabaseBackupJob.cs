@@ -17,8 +17,9 @@ namespace Drarador.ApplicationCenter.Database
         // 执行指定控制台命令
         public string ExeCommand(string commandText)
         {
-            // Writing exit lets cmd.exe end so ReadToEnd returns. Only standard output comes back,
-            // and a start failure returns the exception message instead.
+            // Writing exit lets cmd.exe end so ReadToEnd returns. Only standard output comes back;
+            // standard error is read and dropped, so a full error pipe cannot block the command.
+            // A start failure returns the exception message instead.
             Process p = new Process();
             p.StartInfo.FileName = "cmd.exe";
             p.StartInfo.UseShellExecute = false;
@@ -30,6 +31,7 @@ namespace Drarador.ApplicationCenter.Database
             try
             {
                 p.Start();
+                p.BeginErrorReadLine();
                 p.StandardInput.WriteLine(commandText);
                 p.StandardInput.WriteLine("exit");
                 strOutput = p.StandardOutput.ReadToEnd();

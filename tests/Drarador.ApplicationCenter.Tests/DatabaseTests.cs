@@ -48,6 +48,7 @@ namespace Drarador.ApplicationCenter.Tests
             Assert.True(File.Exists(this.DataFile(created.Database + "_log.ldf")));
 
             ApplicationDatabaseInformation connected = this.sql.NewDatabase(false);
+            connected.Password = "se;cret=1";
             using (MsSqlHandler handler = Handler(connected))
             {
                 handler.Install();
@@ -62,6 +63,7 @@ namespace Drarador.ApplicationCenter.Tests
             using (MsSqlHandler handler = Handler(connected))
             {
                 Assert.False(handler.TryConnect());
+                Assert.Throws<DatabaseException>(() => handler.Install());
             }
         }
 
@@ -197,6 +199,11 @@ namespace Drarador.ApplicationCenter.Tests
             Assert.True(new FileInfo(logFile).Length < logLength);
 
             Execute(Guid.NewGuid());
+
+            System.Threading.Tasks.Task<string> command = System.Threading.Tasks.Task.Run(
+                () => new DatabaseBackupJob().ExeCommand("head -c 300000 /dev/zero >&2; echo ran"));
+            Assert.True(command.Wait(30000));
+            Assert.Equal("ran", command.Result.Trim());
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.Common;
 using System.Data.SqlClient;
 using System.Security.Cryptography;
 using System.IO;
@@ -365,12 +366,14 @@ namespace Drarador.ApplicationCenter.Database.MsSql
 		public string GetConnectionString(bool includeDatabase, int timeout)
 		{
 			StringBuilder sb = new StringBuilder();
-			sb.Append("Server=").Append(ServerName);
+			// Values are quoted where needed, so a ';' or '=' in them adds no key.
+			DbConnectionStringBuilder.AppendKeyValuePair(sb, "Server", ServerName);
 			if (includeDatabase)
 			{
-				sb.Append(";Initial Catalog=").Append(DatabaseName);
+				DbConnectionStringBuilder.AppendKeyValuePair(sb, "Initial Catalog", DatabaseName);
 			}
-			sb.Append(";User id=").Append(UserName).Append(";Password=").Append(Password);
+			DbConnectionStringBuilder.AppendKeyValuePair(sb, "User id", UserName);
+			DbConnectionStringBuilder.AppendKeyValuePair(sb, "Password", Password);
 			// A positive timeout is used as given. Zero means the ConnectionTimeout property (300
 			// when unset). A negative value omits the key, so SqlClient's default applies.
 			if (timeout > 0)
@@ -593,7 +596,10 @@ namespace Drarador.ApplicationCenter.Database.MsSql
 				return;
 			}
             
-            TryConnect();
+            if (!TryConnect())
+            {
+                throw new DatabaseException(string.Format("无法连接数据库服务器{0}。", ServerName));
+            }
 		}
 
 		public void Drop(string backupDirectory)
