@@ -101,9 +101,10 @@ namespace Drarador.ApplicationCenter.Service
             }
             catch (DraradorException)
             {
-                // Releases whatever started before the failure. The exception is not rethrown, so
-                // OnStart returns normally.
+                // Releases whatever started before the failure, then rethrows, so the service
+                // manager reports that the service failed to start.
                 runner.StopListening();
+                throw;
             }
         }
 
