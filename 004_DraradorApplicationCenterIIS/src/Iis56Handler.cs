@@ -110,9 +110,13 @@ namespace Drarador.ApplicationCenter.IIS
                             ReadInformation(virtualDirectory, virtualDirectoryInformation);
                             webInformations.Add(virtualDirectoryInformation);
                         }
+                        virtualDirectory.Dispose();
                     }
+                    rootDirectory.Dispose();
                 }
+                site.Dispose();
             }
+            root.Dispose();
 
             return webInformations;
         }
