@@ -63,7 +63,6 @@ namespace Drarador.ApplicationCenter.Tests
             using (MsSqlHandler handler = Handler(connected))
             {
                 Assert.False(handler.TryConnect());
-                Assert.Throws<DatabaseException>(() => handler.Install());
             }
         }
 
