@@ -59,12 +59,6 @@ namespace Drarador.ApplicationCenter.Tests
             Assert.True(weekly.Calendars.TryGet(out weeklyCalendar));
             Assert.Equal(2, weeklyCalendar.Frequency);
             Assert.Equal(new[] { 2, 6 }, weekly.Triggers.Single().Dow.Select(f => f.Start).ToArray());
-
-            Timetable monthly = RoundTrip(Build(4, 0, new MonthlyTimingCalendar(), 1, new int[0], 15, 0));
-            Assert.True(monthly.Triggers.Single().Dom.IsPoint);
-            Assert.Equal(15, monthly.Triggers.Single().Dom.First.Start);
-
-            Timetable hourly = RoundTrip(Build(null, 15, new DailyTimingCalendar(), 1, new int[0], null, 3));
             using (BackupTimetableEdit edit = new BackupTimetableEdit())
             {
                 edit.Timetable = Build(23, 5, new WeeklyTimingCalendar(), 2, new[] { 2, 6 }, null, 0);
@@ -72,6 +66,11 @@ namespace Drarador.ApplicationCenter.Tests
                 Assert.Equal(new[] { 4 }, edit.Collect().Triggers.Single().Dow.Select(f => f.Start).ToArray());
             }
 
+            Timetable monthly = RoundTrip(Build(4, 0, new MonthlyTimingCalendar(), 1, new int[0], 15, 0));
+            Assert.True(monthly.Triggers.Single().Dom.IsPoint);
+            Assert.Equal(15, monthly.Triggers.Single().Dom.First.Start);
+
+            Timetable hourly = RoundTrip(Build(null, 15, new DailyTimingCalendar(), 1, new int[0], null, 3));
             HourlyTimingCalendar hourlyCalendar;
             Assert.True(hourly.Calendars.TryGet(out hourlyCalendar));
             Assert.Equal(3, hourlyCalendar.Frequency);
