@@ -89,8 +89,8 @@ namespace Drarador.ApplicationCenter.Database
                 }
 
                 // 生成压缩文件
-                string dbName = Path.GetFileNameWithoutExtension(backupFile);
-                string zipFileName = Path.Combine(targetDirectory, dbName + ".zip");
+                string backupFileName = Path.GetFileNameWithoutExtension(backupFile);
+                string zipFileName = Path.Combine(targetDirectory, backupFileName + ".zip");
                 using (FileStream zipFileStream = File.Create(zipFileName, 4096 * 1024, FileOptions.None))
                 {
                     using (ZipOutputStream zipStream = new ZipOutputStream(zipFileStream))

@@ -20,8 +20,8 @@ namespace Drarador.ApplicationCenter.GUI
 		private System.Windows.Forms.RadioButton enableRadioButton;
 		private System.Windows.Forms.RadioButton disableRadioButton;
 		private System.Windows.Forms.CheckBox specialDirectoryCheckBox;
-		private System.Windows.Forms.Panel speicalDirectoryPanel;
-		private System.Windows.Forms.TextBox speicalDirectoryEdit;
+		private System.Windows.Forms.Panel specialDirectoryPanel;
+		private System.Windows.Forms.TextBox specialDirectoryEdit;
 		private System.Windows.Forms.Button button1;
 		private System.Windows.Forms.FolderBrowserDialog folderBrowserDialog1;
 		private System.Windows.Forms.Button button2;
@@ -122,14 +122,14 @@ namespace Drarador.ApplicationCenter.GUI
 				if (string.IsNullOrEmpty(info.SpecialDirectory))
 				{
 					this.specialDirectoryCheckBox.Checked = false;
-					this.speicalDirectoryPanel.Enabled = false;
+					this.specialDirectoryPanel.Enabled = false;
 				}
 				else
 				{
 					this.specialDirectoryCheckBox.Checked = true;
-					this.speicalDirectoryPanel.Enabled = true;
+					this.specialDirectoryPanel.Enabled = true;
 				}
-				this.speicalDirectoryEdit.Text = info.SpecialDirectory;
+				this.specialDirectoryEdit.Text = info.SpecialDirectory;
 				// Written after the special directory box, whose handler also sets the target path.
 				this.backupTargetPathEdit.Text = info.GetTargetDirectory(ApplicationCenterContext.GlobalSettings);
 				this.shrinkCheckBox.Checked = info.Shrink;
@@ -149,9 +149,9 @@ namespace Drarador.ApplicationCenter.GUI
 				this.backupTimetableEdit.Enabled = true;
 				this.optionsGroupBox.Enabled = true;
 				if (this.specialDirectoryCheckBox.Checked && 
-					!string.IsNullOrEmpty(this.speicalDirectoryEdit.Text))
+					!string.IsNullOrEmpty(this.specialDirectoryEdit.Text))
 				{
-					this.backupTargetPathEdit.Text = this.speicalDirectoryEdit.Text;
+					this.backupTargetPathEdit.Text = this.specialDirectoryEdit.Text;
 				}
 				else
 				{
@@ -175,12 +175,12 @@ namespace Drarador.ApplicationCenter.GUI
 
 		private void specialDirectoryCheckBox_CheckedChanged(object sender, System.EventArgs e)
 		{
-			this.speicalDirectoryPanel.Enabled = this.specialDirectoryCheckBox.Checked;
+			this.specialDirectoryPanel.Enabled = this.specialDirectoryCheckBox.Checked;
 
             if (this.specialDirectoryCheckBox.Checked &&
-                !string.IsNullOrEmpty(this.speicalDirectoryEdit.Text))
+                !string.IsNullOrEmpty(this.specialDirectoryEdit.Text))
             {
-                this.backupTargetPathEdit.Text = this.speicalDirectoryEdit.Text;
+                this.backupTargetPathEdit.Text = this.specialDirectoryEdit.Text;
             }
             else
             {
@@ -323,7 +323,7 @@ namespace Drarador.ApplicationCenter.GUI
             // shown target path.
             if (Directory.Exists(backupDirectory))
             {
-                this.speicalDirectoryEdit.Text = backupDirectory;
+                this.specialDirectoryEdit.Text = backupDirectory;
                 this.backupTargetPathEdit.Text = backupDirectory;
             }
             else
@@ -368,9 +368,9 @@ namespace Drarador.ApplicationCenter.GUI
 			// An unchecked box or an empty text both store null, meaning the default directory is
 			// used.
 			if (this.specialDirectoryCheckBox.Checked &&
-				!string.IsNullOrEmpty(this.speicalDirectoryEdit.Text))
+				!string.IsNullOrEmpty(this.specialDirectoryEdit.Text))
 			{
-				info.SpecialDirectory = this.speicalDirectoryEdit.Text;
+				info.SpecialDirectory = this.specialDirectoryEdit.Text;
 			}
 			else
 			{
@@ -512,9 +512,9 @@ namespace Drarador.ApplicationCenter.GUI
             this.button4 = new System.Windows.Forms.Button();
             this.backupTargetPathEdit = new System.Windows.Forms.TextBox();
             this.label1 = new System.Windows.Forms.Label();
-            this.speicalDirectoryPanel = new System.Windows.Forms.Panel();
+            this.specialDirectoryPanel = new System.Windows.Forms.Panel();
             this.button3 = new System.Windows.Forms.Button();
-            this.speicalDirectoryEdit = new System.Windows.Forms.TextBox();
+            this.specialDirectoryEdit = new System.Windows.Forms.TextBox();
             this.specialDirectoryCheckBox = new System.Windows.Forms.CheckBox();
             this.deleteHistoryPanel = new System.Windows.Forms.Panel();
             this.deleteHistoryInterval = new System.Windows.Forms.NumericUpDown();
@@ -532,7 +532,7 @@ namespace Drarador.ApplicationCenter.GUI
             this.label2 = new System.Windows.Forms.Label();
             this.preCmdEdit = new System.Windows.Forms.TextBox();
             this.optionsGroupBox.SuspendLayout();
-            this.speicalDirectoryPanel.SuspendLayout();
+            this.specialDirectoryPanel.SuspendLayout();
             this.deleteHistoryPanel.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.deleteHistoryInterval)).BeginInit();
             this.panel1.SuspendLayout();
@@ -546,7 +546,7 @@ namespace Drarador.ApplicationCenter.GUI
             this.optionsGroupBox.Controls.Add(this.button4);
             this.optionsGroupBox.Controls.Add(this.backupTargetPathEdit);
             this.optionsGroupBox.Controls.Add(this.label1);
-            this.optionsGroupBox.Controls.Add(this.speicalDirectoryPanel);
+            this.optionsGroupBox.Controls.Add(this.specialDirectoryPanel);
             this.optionsGroupBox.Controls.Add(this.specialDirectoryCheckBox);
             this.optionsGroupBox.Controls.Add(this.deleteHistoryPanel);
             this.optionsGroupBox.Controls.Add(this.deleteHistoryCheckBox);
@@ -595,15 +595,15 @@ namespace Drarador.ApplicationCenter.GUI
             this.label1.TabIndex = 16;
             this.label1.Text = "备份存储位置";
             // 
-            // speicalDirectoryPanel
+            // specialDirectoryPanel
             // 
-            this.speicalDirectoryPanel.Controls.Add(this.button3);
-            this.speicalDirectoryPanel.Controls.Add(this.speicalDirectoryEdit);
-            this.speicalDirectoryPanel.Enabled = false;
-            this.speicalDirectoryPanel.Location = new System.Drawing.Point(154, 93);
-            this.speicalDirectoryPanel.Name = "speicalDirectoryPanel";
-            this.speicalDirectoryPanel.Size = new System.Drawing.Size(449, 28);
-            this.speicalDirectoryPanel.TabIndex = 15;
+            this.specialDirectoryPanel.Controls.Add(this.button3);
+            this.specialDirectoryPanel.Controls.Add(this.specialDirectoryEdit);
+            this.specialDirectoryPanel.Enabled = false;
+            this.specialDirectoryPanel.Location = new System.Drawing.Point(154, 93);
+            this.specialDirectoryPanel.Name = "specialDirectoryPanel";
+            this.specialDirectoryPanel.Size = new System.Drawing.Size(449, 28);
+            this.specialDirectoryPanel.TabIndex = 15;
             // 
             // button3
             // 
@@ -615,12 +615,12 @@ namespace Drarador.ApplicationCenter.GUI
             this.button3.UseVisualStyleBackColor = true;
             this.button3.Click += new System.EventHandler(this.button3_Click);
             // 
-            // speicalDirectoryEdit
+            // specialDirectoryEdit
             // 
-            this.speicalDirectoryEdit.Location = new System.Drawing.Point(4, 2);
-            this.speicalDirectoryEdit.Name = "speicalDirectoryEdit";
-            this.speicalDirectoryEdit.Size = new System.Drawing.Size(395, 21);
-            this.speicalDirectoryEdit.TabIndex = 0;
+            this.specialDirectoryEdit.Location = new System.Drawing.Point(4, 2);
+            this.specialDirectoryEdit.Name = "specialDirectoryEdit";
+            this.specialDirectoryEdit.Size = new System.Drawing.Size(395, 21);
+            this.specialDirectoryEdit.TabIndex = 0;
             // 
             // specialDirectoryCheckBox
             // 
@@ -796,8 +796,8 @@ namespace Drarador.ApplicationCenter.GUI
             this.Load += new System.EventHandler(this.BackupPanel_Load);
             this.optionsGroupBox.ResumeLayout(false);
             this.optionsGroupBox.PerformLayout();
-            this.speicalDirectoryPanel.ResumeLayout(false);
-            this.speicalDirectoryPanel.PerformLayout();
+            this.specialDirectoryPanel.ResumeLayout(false);
+            this.specialDirectoryPanel.PerformLayout();
             this.deleteHistoryPanel.ResumeLayout(false);
             ((System.ComponentModel.ISupportInitialize)(this.deleteHistoryInterval)).EndInit();
             this.panel1.ResumeLayout(false);

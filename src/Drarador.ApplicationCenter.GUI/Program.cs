@@ -101,8 +101,8 @@ namespace Drarador.ApplicationCenter.GUI
                     // shown or run.
                     ApplicationCenterContext context = new ApplicationCenterContext();
                     context.Initialize();
-                    ApplicationInformationService applicationInformation = context.CreateService<ApplicationInformationService>();
-                    applicationInformation.PushApplicationSetup(info);
+                    ApplicationInformationService applicationInformationService = context.CreateService<ApplicationInformationService>();
+                    applicationInformationService.PushApplicationSetup(info);
                 }
                 catch (Exception ex)
                 {

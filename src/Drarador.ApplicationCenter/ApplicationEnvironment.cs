@@ -135,8 +135,8 @@ namespace Drarador.ApplicationCenter
                 // With no fixed drive, the base is the parent of the current directory, or the
                 // current directory itself when it is a root. For example, C:\tools\center gives
                 // C:\tools\<publisher> InfoSeries 2.5.
-                DriveInfo driver = FindDrive();
-                if (driver == null)
+                DriveInfo drive = FindDrive();
+                if (drive == null)
                 {
                     baseDirectoryInfo = new DirectoryInfo(Environment.CurrentDirectory).Parent;
                     if (baseDirectoryInfo == null)
@@ -145,7 +145,7 @@ namespace Drarador.ApplicationCenter
                 }
                 else
                 {
-                    baseDirectoryInfo = new DirectoryInfo(Path.Combine(driver.RootDirectory.FullName, baseName));
+                    baseDirectoryInfo = new DirectoryInfo(Path.Combine(drive.RootDirectory.FullName, baseName));
                 }
 
                 defaultApplicationRootDirectory = Utils.Path.Combine(baseDirectoryInfo.FullName, "Applications");
@@ -204,35 +204,35 @@ namespace Drarador.ApplicationCenter
             {
                 string windowsSystemPath = Environment.SystemDirectory;
                 DriveInfo[] drives = DriveInfo.GetDrives();
-                DriveInfo defaultDriver = null;
+                DriveInfo defaultDrive = null;
                 List<DriveInfo> results = new List<DriveInfo>();
-                foreach (DriveInfo driver in drives)
+                foreach (DriveInfo drive in drives)
                 {
-                    if (driver.DriveType == DriveType.Fixed)
+                    if (drive.DriveType == DriveType.Fixed)
                     {
                         // Matches the drive root as a prefix, so "C:\" matches
                         // "C:\Windows\system32".
-                        if (windowsSystemPath.StartsWith(driver.RootDirectory.FullName))
-                            defaultDriver = driver;
+                        if (windowsSystemPath.StartsWith(drive.RootDirectory.FullName))
+                            defaultDrive = drive;
                         else
-                            results.Add(driver);
+                            results.Add(drive);
                     }
                 }
                 if (results.Count > 0)
                 {
-                    results.Sort(delegate(DriveInfo driver1, DriveInfo driver2)
+                    results.Sort(delegate(DriveInfo drive1, DriveInfo drive2)
                     {
-                        return string.Compare(driver1.Name, driver2.Name);
+                        return string.Compare(drive1.Name, drive2.Name);
                     });
                     DriveInfo alternative = Utils.First<DriveInfo>(results);
-                    if (defaultDriver != null && string.Compare(alternative.Name, defaultDriver.Name) < 0)
+                    if (defaultDrive != null && string.Compare(alternative.Name, defaultDrive.Name) < 0)
                     {
                         results.Remove(alternative);
                     }
                     if (results.Count > 0)
                         return Utils.First<DriveInfo>(results);
                 }
-                return defaultDriver;
+                return defaultDrive;
             }            
 
             private readonly string defaultApplicationRootDirectory, defaultBackupRootDirectory;
@@ -293,7 +293,7 @@ namespace Drarador.ApplicationCenter
         }
         #endregion
 
-        public static string GetOsBitVesion()
+        public static string GetOsBitVersion()
         {
              if (OSBitChecker.Is64BitOperatingSystem())
             {

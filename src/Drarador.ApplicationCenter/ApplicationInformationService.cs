@@ -87,7 +87,7 @@ namespace Drarador.ApplicationCenter
         /// Caches are released before settings are read again, so IsEnableWebServer sees current
         /// values. A web server is then ensured for every stored application.
         /// </summary>
-        public void RefrshCache()
+        public void RefreshCache()
         {
             WebServerManager.Release();
             GlobalSettings.Release();

@@ -34,7 +34,7 @@ namespace Drarador.ApplicationCenter
             // /E edits the existing ACL instead of replacing it, /G grants access, /T recurses
             // into subfolders, and the ":C" appended below means change access.
             argumentBuilder.Append(" /E /G");
-            if (Win32.IsOSWindows2003) {
+            if (Win32.IsOSAtLeastWindows2003) {
                 argumentBuilder.Append(" \"NETWORK SERVICE\"");
             }
             else {

@@ -162,16 +162,16 @@ namespace Drarador.ApplicationCenter
             get
             {
                 IPluginManager manager = Platform.Current.Plugin;
-                if (WebServerManager.i == null)
+                if (WebServerManager.factory == null)
                 {
-                    WebServerManager.i = new ReturnAction<WebServerManager>(delegate()
+                    WebServerManager.factory = new ReturnAction<WebServerManager>(delegate()
                     {
                         return new WebServerManager();
                     });
                 }
                 // The plugin manager owns the instance; the factory delegate is created once and
                 // reused.
-                return manager.GetSingleton<WebServerManager>(WebServerManager.i);
+                return manager.GetSingleton<WebServerManager>(WebServerManager.factory);
             }
         }
 
@@ -185,7 +185,7 @@ namespace Drarador.ApplicationCenter
             manager.ReleaseSingleton<WebServerManager>();
         }
 
-        private static ReturnAction<WebServerManager> i;
+        private static ReturnAction<WebServerManager> factory;
         #endregion
 
         #region IDisposable Members

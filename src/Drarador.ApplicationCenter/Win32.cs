@@ -55,12 +55,11 @@ namespace Drarador.ApplicationCenter
         /// <summary>
         /// 获取一个值，该值指示 Windows 操作系统版本是否至少为 Windows 2003 。
         /// </summary>
-        public static bool IsOSWindows2003
+        public static bool IsOSAtLeastWindows2003
         {
             get
             {
-                // Despite the name, this is an at-least test: 5.2 or later, including every 6.x
-                // version.
+                // 5.2 or later, including every 6.x version.
                 return Environment.OSVersion.Platform == PlatformID.Win32NT &&
                     ((Environment.OSVersion.Version.Major > 5) ||
                      ((Environment.OSVersion.Version.Major == 5) &&
