@@ -173,8 +173,7 @@ namespace Drarador.ApplicationCenter.Database
         
 		private static void WriteInZipOutputStream(ZipOutputStream zipStream, string file, byte[] buffer)
 		{
-		    string zipEntryName = Path.GetFileName(file);
-			ZipEntry entry = new ZipEntry(zipEntryName)
+			ZipEntry entry = new ZipEntry(Path.GetFileName(file))
 			{
 				DateTime = DateTime.Now
 			};

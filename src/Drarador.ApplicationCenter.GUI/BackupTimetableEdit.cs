@@ -236,7 +236,7 @@ namespace Drarador.ApplicationCenter.GUI
                 if(tt.Calendars.TryGet(out hourly))
                 {
                     // The edit accepts 1..12, so a larger hourly frequency throws here.
-                    this.momentMultipleHourEdit.Value = (decimal)hourly.Frequency;
+                    this.momentMultipleHourEdit.Value = hourly.Frequency;
                 }
                 else
                 {
@@ -371,8 +371,7 @@ namespace Drarador.ApplicationCenter.GUI
             // for any calendar that does not derive from AbstractTimingCalendar.
             foreach (ITimingCalendar calendar in tt.Calendars)
             {
-                AbstractTimingCalendar temp = (AbstractTimingCalendar)calendar;
-                temp.Start = start;
+                ((AbstractTimingCalendar)calendar).Start = start;
             }
             return tt;
         }

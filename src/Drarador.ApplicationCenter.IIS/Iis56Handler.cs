@@ -88,8 +88,7 @@ namespace Drarador.ApplicationCenter.IIS
 
                     // The application of a site lives in its ROOT virtual directory, not in the
                     // site node itself.
-                    string pathRootDirectory = site.Path + "/ROOT";
-                    DirectoryEntry rootDirectory = new DirectoryEntry(pathRootDirectory);
+                    DirectoryEntry rootDirectory = new DirectoryEntry(site.Path + "/ROOT");
                     if (IsApplication(rootDirectory))
                     {
                         ReadInformation(rootDirectory, siteInformation);
@@ -136,8 +135,7 @@ namespace Drarador.ApplicationCenter.IIS
                     // Only children whose names parse as integers are site entries. Other
                     // children, such as AppPools or Filters, are skipped.
                     int index = 0;
-                    bool succeed = int.TryParse(item.Name, out index);
-                    if (succeed)
+                    if (int.TryParse(item.Name, out index))
                     {
                         IisSiteInformation siteInformation = new IisSiteInformation();
                         siteInformation.Index = index;
@@ -501,8 +499,7 @@ namespace Drarador.ApplicationCenter.IIS
                     maxValue = Math.Max(maxValue, itemValue);
                 }
             }
-            string newAppPoolName = APP_POOL_PREFIX + (maxValue + 1).ToString();
-            return newAppPoolName;
+            return APP_POOL_PREFIX + (maxValue + 1).ToString();
         }
 
         /// <summary>
@@ -542,11 +539,9 @@ namespace Drarador.ApplicationCenter.IIS
         /// <returns>如果是站点类型则返回 true，否则返回 false。</returns>
         private static bool IsSiteEntry(DirectoryEntry entry)
         {
-            string name = entry.Name;
-
             // A name counts as a site when every character is a digit. The result for an empty
             // name depends on Utils.TrueOfAll.
-            return Utils.TrueOfAll<char>(name, chr => char.IsDigit(chr));
+            return Utils.TrueOfAll<char>(entry.Name, chr => char.IsDigit(chr));
         }
 
         /// <summary>
