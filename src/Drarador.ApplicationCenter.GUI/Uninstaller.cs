@@ -61,7 +61,7 @@ namespace Drarador.ApplicationCenter.GUI
 
             // 删除站点自身的相关信息。
             // 先处理目录
-            string directory = Path.Combine(applicationInformation.RootDirectory, "web");
+            string directory = Path.Combine(applicationInformation.RootDirectory, ApplicationWebInformation.WEB_ROOT_DIRECTORY);
             if (Directory.Exists(directory))
             {
                 // 应付可能存在的、在Windows系统下占用文件的DLL
@@ -91,7 +91,7 @@ namespace Drarador.ApplicationCenter.GUI
                 {
                 }
             }
-            directory = Path.Combine(applicationInformation.RootDirectory, "plugins");
+            directory = Path.Combine(applicationInformation.RootDirectory, ApplicationInformation.PLUGIN_DIRECTORY);
             if (Directory.Exists(directory))
             {
                 Directory.Delete(directory, true);

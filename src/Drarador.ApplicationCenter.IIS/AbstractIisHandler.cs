@@ -171,7 +171,7 @@ namespace Drarador.ApplicationCenter.IIS
                 return false;
             }
 
-            FileInfo configFile = new FileInfo(Path.Combine(physicalPath, "Web.config"));
+            FileInfo configFile = new FileInfo(Path.Combine(physicalPath, ApplicationWebInformation.WEB_CONFIG_FILENAME));
             if (!configFile.Exists)
             {
                 return false;
@@ -182,7 +182,7 @@ namespace Drarador.ApplicationCenter.IIS
 
             // When the PublisherId element is absent the value "Alrolor" is used, so a copy whose
             // config omits it matches only if the current publisher is also "Alrolor".
-            string publisherId = XmlUtils.ReadElementInnerText(xml, "configuration/Drarador/Support/PublisherId", "Alrolor");
+            string publisherId = XmlUtils.ReadElementInnerText(xml, "configuration/Drarador/Support/PublisherId", Constant.PUBLISHER_ID);
             return (publisherId == ApplicationCenterProperties.Current.PublisherId);
         }
 

@@ -37,7 +37,7 @@ namespace Drarador.ApplicationCenter
             {
                 // Installation is checked first, so the running-state query is never made for a
                 // service that does not exist.
-                return IsW3SvcInstalled && Win32.ServiceIsRunning("W3SVC");
+                return IsW3SvcInstalled && Win32.ServiceIsRunning(Constant.W3SVC_SERVICE_NAME);
             }
         }
 
@@ -154,9 +154,9 @@ namespace Drarador.ApplicationCenter
 
                 globalSettingsFilePath = Utils.Path.Combine(Platform.GetCurrentAssemblyDirectory(), "GlobalSettings.config");
 
-                isW3SvcInstalled = Win32.ServiceIsExisted("W3SVC");
+                isW3SvcInstalled = Win32.ServiceIsExisted(Constant.W3SVC_SERVICE_NAME);
 
-                isMsSqlInstalled = Win32.ServiceIsExisted("MSSQLSERVER");
+                isMsSqlInstalled = Win32.ServiceIsExisted(Constant.MSSQL_SERVICE_NAME);
 
                 isMsdeInstalled = Win32.ServiceIsExisted(ApplicationCenterProperties.Current.GetMsdeServiceName());
 

@@ -44,7 +44,7 @@ namespace Drarador.ApplicationCenter
                 return;
             if (!Directory.Exists(RootDirectory))
                 return;
-            string path = Utils.Path.Combine(RootDirectory, "web", "bin", "Drarador.dll");
+            string path = Utils.Path.Combine(RootDirectory, ApplicationWebInformation.WEB_ROOT_DIRECTORY, "bin", "Drarador.dll");
             if (!File.Exists(path))
                 return;
             FileVersionInfo info = FileVersionInfo.GetVersionInfo(path);
