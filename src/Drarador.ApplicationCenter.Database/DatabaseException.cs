@@ -33,7 +33,7 @@ namespace Drarador.ApplicationCenter.Database
 		///   Initializes a new instance of the <see cref="DatabaseException" /> class with serialized data.
 		///   </summary>
 		///   <param name="info">The <see cref="T:System.Runtime.Serialization.SerializationInfo" /> that holds the serialized object data about the exception being thrown.</param>
-		///   <param name="context">The <see cref="T:System.Runtime.Serialization.StreamingContext" /> that contains contextual information abouto the source or destination.</param>
+		///   <param name="context">The <see cref="T:System.Runtime.Serialization.StreamingContext" /> that contains contextual information about the source or destination.</param>
 		///   <exception cref="T:System.ArgumentNullException">
 		///       The <paramref name="info" /> parameter is null. </exception>
 		///   <exception cref="T:System.Runtime.Serialization.SerializationException">

@@ -196,7 +196,7 @@ namespace Drarador.ApplicationCenter
         private bool enableWakeup;
 
         /// <summary>
-        /// 开启I?S周期性访问，自动唤醒被挂起（休眠）的应用服务
+        /// 开启IIS周期性访问，自动唤醒被挂起（休眠）的应用服务
         /// </summary>
         public bool EnableWakeUp
         {

@@ -244,7 +244,7 @@ namespace Drarador.ApplicationCenter
         }
 
         /// <summary>
-        /// 发送唤醒请求，唤醒werb应用程序
+        /// 发送唤醒请求，唤醒web应用程序
         /// </summary>
         public void WakeUp()
         {
